@@ -123,7 +123,7 @@ namespace UnityEngine
             for (List<MonoBehaviour> ready; (ready = unstarted.FindAll(b => b.gameObject.inScene && b.gameObject.activeSelf)).Count > 0;)
             {
                 unstarted.RemoveAll(b => !b.gameObject.inScene || ready.Contains(b));
-                ready.ForEach(b => Send(b.gameObject, "Start", b));
+                ready.ForEach(b => Call(b, "Start"));
             }
         }
 
@@ -149,15 +149,17 @@ namespace UnityEngine
             underMouse = under;
         }
 
-        /// <summary>Calls the handler, public or private, on the behaviours of an object in the scene.</summary>
-        static void Send(GameObject gameObject, string handler, MonoBehaviour only = null)
+        static void Send(GameObject gameObject, string handler)
         {
-            foreach (MonoBehaviour behaviour in gameObject.components.OfType<MonoBehaviour>().Where(b => only == null || b == only).ToList())
+            gameObject.components.OfType<MonoBehaviour>().ToList().ForEach(b => Call(b, handler));
+        }
+
+        /// <summary>Calls the handler, public or private, on a behaviour of an object in the scene.</summary>
+        static void Call(MonoBehaviour behaviour, string handler)
+        {
+            if (behaviour.gameObject.inScene)
             {
-                if (gameObject.inScene)
-                {
-                    behaviour.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(behaviour, null);
-                }
+                behaviour.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(behaviour, null);
             }
         }
     }
