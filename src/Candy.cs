@@ -48,9 +48,14 @@ public class Candy : MonoBehaviour
         }
         else
         {
-            // A second click on an already selected sweet only hides the frame. isClicked stays
-            // true.
+            // A second click on an already selected sweet hides the frame and cancels the
+            // selection, unless it is already being swapped.
             SelectedSquare.enabled = false;
+            isClicked = false;
+            if (gridManager.candy1 == this && gridManager.candy2 == null)
+            {
+                gridManager.candy1 = null;
+            }
         }
     }
 

@@ -83,11 +83,12 @@ public class GridManager : MonoBehaviour
                     Destroy(candyObject);
 
                     int previousCurrentType = randomType;
-                    // The new type always differs from the rejected one. The board is not checked
-                    // again after this.
-                    while (previousCurrentType == randomType)
+                    // The new type always differs from the rejected one and makes no line either:
+                    // it is tried on the rejected sweet, which still stands in candyGrid.
+                    while (previousCurrentType == randomType || !CheckForMatches(candyGrid))
                     {
                         randomType = Random.Range(0, candyPrefabs.Length);
+                        currentCandy.type = randomType;
                     }
 
                     candyObject = Instantiate(candyPrefabs[randomType], new Vector3(xOffset + i * spacing, yOffset + j * spacing, 0), Quaternion.identity);
@@ -132,7 +133,6 @@ public class GridManager : MonoBehaviour
         foreach (var candy in candyGrid)
         {
             int tempColumn = candy.column;
-            candy.row = candy.column;
             candy.column = tempColumn;
             candyGrid[candy.row, candy.column] = candy;
         }
@@ -246,12 +246,14 @@ public class GridManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The grid is read from the parameter, but cells are cleared in candyGrid. When both are the
-    /// same array, cells cleared earlier stop later windows from matching again.
+    /// Lines are found on a copy of the grid, and cells are cleared in candyGrid, so cells cleared
+    /// earlier still match in later windows (a fifth sweet, or a line crossing a cleared one), but
+    /// each sweet scores only once.
     /// </summary>
     public bool deleteAllMatched(Candy[,] grid)
     {
         bool matchesFound = false;
+        grid = (Candy[,])grid.Clone();
 
         int rows = grid.GetLength(0);
         int cols = grid.GetLength(1);
@@ -267,20 +269,21 @@ public class GridManager : MonoBehaviour
                 {
                     // A fourth sweet on either side of the three scores 1 more point. With four in
                     // a row from j=0, the window at j=0 clears all four for 4 points, and the
-                    // window at j=1 then sees cleared cells.
-                    if (!(j-1 < 0) && grid[i, j - 1] != null && AreThreeCandiesEqual(grid[i, j - 1], grid[i, j], grid[i, j + 1]) == true)
+                    // window at j=1 then finds them cleared in candyGrid and scores nothing more.
+                    if (!(j-1 < 0) && grid[i, j - 1] != null && candyGrid[i, j - 1] != null && AreThreeCandiesEqual(grid[i, j - 1], grid[i, j], grid[i, j + 1]) == true)
                     {
                         candyGrid[i, j - 1] = null;
                         Destroy(candyGameObject[i, j - 1]);
                         scoreManager.IncreaseScore(1);
                     }
-                    if (!(j+3 >= gridSizeX) && grid[i, j + 3] != null && AreThreeCandiesEqual(grid[i, j + 1], grid[i, j + 2], grid[i, j + 3]) == true)
+                    if (!(j+3 >= gridSizeX) && grid[i, j + 3] != null && candyGrid[i, j + 3] != null && AreThreeCandiesEqual(grid[i, j + 1], grid[i, j + 2], grid[i, j + 3]) == true)
                     {
                         candyGrid[i, j + 3] = null;
                         Destroy(candyGameObject[i, j + 3]);
                         scoreManager.IncreaseScore(1);
                     }
 
+                    int uncleared = (candyGrid[i, j] != null ? 1 : 0) + (candyGrid[i, j + 1] != null ? 1 : 0) + (candyGrid[i, j + 2] != null ? 1 : 0);
                     candyGrid[i, j] = null;
                     candyGrid[i, j + 1] = null;
                     candyGrid[i, j + 2] = null;
@@ -291,7 +294,7 @@ public class GridManager : MonoBehaviour
 
                     matchesFound = true;
 
-                    scoreManager.IncreaseScore(3);
+                    scoreManager.IncreaseScore(uncleared);
                 }
             }
         }
@@ -305,19 +308,20 @@ public class GridManager : MonoBehaviour
                 if (grid[i, j] != null && grid[i + 1, j] != null && grid[i + 2, j] != null &&
                     AreThreeCandiesEqual(grid[i, j], grid[i + 1, j], grid[i + 2, j]))
                 {
-                    if (!(i-1 < 0) && grid[i - 1, j] != null && AreThreeCandiesEqual(grid[i-1, j], grid[i, j], grid[i + 1, j]) == true)
+                    if (!(i-1 < 0) && grid[i - 1, j] != null && candyGrid[i - 1, j] != null && AreThreeCandiesEqual(grid[i-1, j], grid[i, j], grid[i + 1, j]) == true)
                     {
                         candyGrid[i - 1, j] = null;
                         Destroy(candyGameObject[i - 1, j]);
                         scoreManager.IncreaseScore(1);
                     }
-                    if (!(i+3 >= gridSizeY) && grid[i + 3, j] != null && AreThreeCandiesEqual(grid[i + 1, j], grid[i + 2, j], grid[i + 3, j]) == true)
+                    if (!(i+3 >= gridSizeY) && grid[i + 3, j] != null && candyGrid[i + 3, j] != null && AreThreeCandiesEqual(grid[i + 1, j], grid[i + 2, j], grid[i + 3, j]) == true)
                     {
                         candyGrid[i + 3, j] = null;
                         Destroy(candyGameObject[i + 3, j]);
                         scoreManager.IncreaseScore(1);
                     }
 
+                    int uncleared = (candyGrid[i, j] != null ? 1 : 0) + (candyGrid[i + 1, j] != null ? 1 : 0) + (candyGrid[i + 2, j] != null ? 1 : 0);
                     candyGrid[i, j] = null;
                     candyGrid[i + 1, j] = null;
                     candyGrid[i + 2, j] = null;
@@ -328,7 +332,7 @@ public class GridManager : MonoBehaviour
 
                     matchesFound = true;
 
-                    scoreManager.IncreaseScore(3);
+                    scoreManager.IncreaseScore(uncleared);
                 }
             }
         }

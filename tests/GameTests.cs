@@ -56,6 +56,9 @@ public class GameTests
         return lines;
     }
 
+    /// <summary>How many sweets stand in the lines, a sweet in two lines counted once.</summary>
+    static int LineSweets(string board) => Enumerable.Range(0, 36).Count(cell => !Lines(board.Remove(cell, 1).Insert(cell, " ")).SequenceEqual(Lines(board)));
+
     static string Swap(string board, int first, int second)
     {
         char[] cells = board.ToCharArray();
@@ -63,14 +66,14 @@ public class GameTests
         return new string(cells);
     }
 
-    /// <summary>A swap of two different sweets side by side whose lines are the wanted ones, as cell indexes.</summary>
-    static (int, int)? FindSwap(string board, Func<List<int>, bool> wanted)
+    /// <summary>A swap of two different sweets side by side that gives a wanted board, as cell indexes.</summary>
+    static (int, int)? FindSwap(string board, Func<string, bool> wanted)
     {
         for (int cell = 0; cell < 36; cell++)
         {
             foreach (int other in new[] { cell % 6 < 5 ? cell + 1 : -1, cell < 30 ? cell + 6 : -1 })
             {
-                if (other >= 0 && board[cell] != board[other] && wanted(Lines(Swap(board, cell, other))))
+                if (other >= 0 && board[cell] != board[other] && wanted(Swap(board, cell, other)))
                 {
                     return (cell, other);
                 }
@@ -80,7 +83,7 @@ public class GameTests
     }
 
     /// <summary>Opens the main game on the first seed whose board has no line and a wanted swap.</summary>
-    static (int, int) OpenWithSwap(Func<List<int>, bool> wanted)
+    static (int, int) OpenWithSwap(Func<string, bool> wanted)
     {
         for (int seed = 1; seed < 200; seed++)
         {
@@ -179,8 +182,13 @@ public class GameTests
         Open("MainGameScene");
         Assert.Equal(36, Host.Objects.Count(o => o.GetComponent<Candy>() != null));
         Assert.All(Letters(), letter => Assert.Contains(letter, "ABCDE"));
-        Assert.NotNull(FindSwap(Letters(), lines => lines.Count > 0));
+        Assert.NotNull(FindSwap(Letters(), board => Lines(board).Count > 0));
         Assert.Equal("Score: 0", Scenes.Score.text);
+        for (int seed = 2; seed <= 40; seed++)
+        {
+            Open("MainGameScene", seed);
+            Assert.Empty(Lines(Letters()));
+        }
     }
 
     [Fact]
@@ -193,18 +201,18 @@ public class GameTests
         Assert.Equal("", Marks(2, 2));
         Assert.Equal("+", Marks(2, 3));
 
+        string before = Letters();
         Scenes.Run("click 0 0");
         Assert.Equal("*", Marks(0, 0));
         Scenes.Run("click 0 0");
         Assert.Equal("", Marks(0, 0));
 
-        string before = Letters();
-        Scenes.Run("click 5 5");
-        Scenes.Run("click 4 0");
-        Assert.Equal("*", Marks(4, 0));
-        Click(4 * 6 + 2);
-        Assert.Equal("", Marks(4, 0));
-        Assert.Equal("", Marks(4, 2));
+        Scenes.Run("click 0 1");
+        Assert.Equal("*", Marks(0, 1));
+        Assert.Equal(before, Letters());
+        Click(3);
+        Assert.Equal("", Marks(0, 1));
+        Assert.Equal("", Marks(0, 3));
         Assert.Equal(before, Letters());
     }
 
@@ -213,7 +221,7 @@ public class GameTests
     {
         Open("MainGameScene");
         string before = Letters();
-        (int first, int second) = FindSwap(before, lines => lines.Count == 0).Value;
+        (int first, int second) = FindSwap(before, board => Lines(board).Count == 0).Value;
         Click(first);
         Click(second);
         Host.Step(0.25f);
@@ -228,7 +236,7 @@ public class GameTests
     [Fact]
     public void SwapWithALineClearsScoresThenDropsAndRefillsAfterASecondEach()
     {
-        (int first, int second) = OpenWithSwap(lines => lines.SequenceEqual(new[] { 3 }));
+        (int first, int second) = OpenWithSwap(board => Lines(board).SequenceEqual(new[] { 3 }));
         Click(first);
         Click(second);
         string cleared = Letters();
@@ -255,16 +263,19 @@ public class GameTests
         Assert.Empty(Lines(Letters()));
     }
 
+    /// <summary>Lines of four in a row or a column, of five, and two lines of three that cross.</summary>
     [Theory]
-    [InlineData(4)]
-    [InlineData(-4)]
-    public void ALineOfFourInARowOrAColumnScoresFour(int line)
+    [InlineData(4, 4)]
+    [InlineData(4, -4)]
+    [InlineData(5, 5)]
+    [InlineData(5, 3, -3)]
+    public void EachSweetOfTheLinesIsClearedForOnePoint(int sweets, params int[] lines)
     {
-        (int first, int second) = OpenWithSwap(lines => lines.SequenceEqual(new[] { line }));
+        (int first, int second) = OpenWithSwap(board => Lines(board).SequenceEqual(lines) && LineSweets(board) == sweets);
         Click(first);
         Click(second);
-        Assert.Equal("Score: 4", Scenes.Score.text);
-        Assert.Equal(4, Letters().Count(letter => letter == ' '));
+        Assert.Equal("Score: " + sweets, Scenes.Score.text);
+        Assert.Equal(sweets, Letters().Count(letter => letter == ' '));
     }
 
     [Fact]
@@ -276,7 +287,7 @@ public class GameTests
         {
             Assert.Equal("Score: " + score, Scenes.Score.text);
             Assert.True(Shown("GoalLabel"));
-            (int first, int second) = FindSwap(Letters(), lines => lines.Count > 0).Value;
+            (int first, int second) = FindSwap(Letters(), board => Lines(board).Count > 0).Value;
             Click(first);
             Click(second);
             // A clear, then a drop after 1 s and a refill after 1 s more, which may clear again:
