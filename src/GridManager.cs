@@ -71,8 +71,7 @@ public class GridManager : MonoBehaviour
                 // the sweets built so far.
                 candyGrid[j, i] = currentCandy;
 
-                // CheckForMatches returns true when there is no line of three.
-                if (CheckForMatches(candyGrid))
+                if (HasNoMatches(candyGrid))
                 {
                     candyGameObject[j, i] = candyObject;
                     candyObject.transform.parent = transform;
@@ -82,10 +81,10 @@ public class GridManager : MonoBehaviour
                 {
                     Destroy(candyObject);
 
-                    int previousCurrentType = randomType;
+                    int rejectedType = randomType;
                     // The new type always differs from the rejected one and makes no line either:
                     // it is tried on the rejected sweet, which still stands in candyGrid.
-                    while (previousCurrentType == randomType || !CheckForMatches(candyGrid))
+                    while (rejectedType == randomType || !HasNoMatches(candyGrid))
                     {
                         randomType = Random.Range(0, candyPrefabs.Length);
                         currentCandy.type = randomType;
@@ -108,7 +107,7 @@ public class GridManager : MonoBehaviour
 
         // If no swap could make a match, the board is thrown away and built again recursively
         // until one can.
-        if (CheckValidMoveExist() == 0)
+        if (CountValidMoves() == 0)
         {
             foreach (var candyObject in candyGameObject)
             {
@@ -158,7 +157,7 @@ public class GridManager : MonoBehaviour
     /// <summary>
     /// This undoes a swap that made no match after 0.3 seconds, then clears both selections.
     /// </summary>
-    IEnumerator DelayedFunction()
+    IEnumerator DelayedSwapBack()
     {
         yield return new WaitForSeconds(0.3f);
 
@@ -179,8 +178,7 @@ public class GridManager : MonoBehaviour
         if (checkIfBeside(candy1.row, candy1.column, candy2.row, candy2.column) == true)
         {
             this.switchCandy12();
-            // CheckAndHandleMatches is true when the swap created a match.
-            if (this.CheckAndHandleMatches() == true)
+            if (this.HasMatches() == true)
             {
                 deleteAllMatched(candyGrid);
 
@@ -198,7 +196,7 @@ public class GridManager : MonoBehaviour
             }
             else
             {
-                StartCoroutine(DelayedFunction());
+                StartCoroutine(DelayedSwapBack());
             }
         }
         else
@@ -226,9 +224,9 @@ public class GridManager : MonoBehaviour
         candy2.transform.position = tempPosition;
 
         // Swap positions in the grid
-        Candy tempGrid = candyGrid[candy1.row, candy1.column];
+        Candy tempCandy = candyGrid[candy1.row, candy1.column];
         candyGrid[candy1.row, candy1.column] = candyGrid[candy2.row, candy2.column];
-        candyGrid[candy2.row, candy2.column] = tempGrid;
+        candyGrid[candy2.row, candy2.column] = tempCandy;
         
         // Swap all the things
         int temp = candy1.row;
@@ -340,9 +338,9 @@ public class GridManager : MonoBehaviour
         return matchesFound;
     }
 
-    public bool CheckAndHandleMatches()
+    public bool HasMatches()
     {
-        if (CheckForMatches(candyGrid))
+        if (HasNoMatches(candyGrid))
         {
             return false;
         }
@@ -364,7 +362,7 @@ public class GridManager : MonoBehaviour
     /// This counts swaps that would create a match. Each swap is tried from both of its cells, so
     /// the total is halved. For example, 8 successful tries means 4 moves.
     /// </summary>
-    public int CheckValidMoveExist()
+    public int CountValidMoves()
     {
         int countOfValidMove = 0;
         for (int x = 0; x < gridSizeX; x++)
@@ -379,7 +377,7 @@ public class GridManager : MonoBehaviour
                 if (x+1 < gridSizeX)
                 {
                     gridTest = SwitchCandy(x, y, x + 1, y, gridTest);
-                    if (CheckForMatches(gridTest) == false)
+                    if (HasNoMatches(gridTest) == false)
                     {
                         countOfValidMove += 1;
                     }
@@ -389,7 +387,7 @@ public class GridManager : MonoBehaviour
                 if (x-1 >= 0)
                 {
                     gridTest = SwitchCandy(x, y, x - 1, y, gridTest);
-                    if (CheckForMatches(gridTest) == false)
+                    if (HasNoMatches(gridTest) == false)
                     {
                         countOfValidMove += 1;
                     }
@@ -399,7 +397,7 @@ public class GridManager : MonoBehaviour
                 if (y+1 < gridSizeY)
                 {
                     gridTest = SwitchCandy(x, y, x, y + 1, gridTest);
-                    if (CheckForMatches(gridTest) == false)
+                    if (HasNoMatches(gridTest) == false)
                     {
                         countOfValidMove += 1;
                     }
@@ -409,7 +407,7 @@ public class GridManager : MonoBehaviour
                 if (y-1 >= 0)
                 {
                     gridTest = SwitchCandy(x, y, x, y-1, gridTest);
-                    if (CheckForMatches(gridTest) == false)
+                    if (HasNoMatches(gridTest) == false)
                     {
                         countOfValidMove += 1;
                     }
@@ -432,10 +430,10 @@ public class GridManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The result is inverted: it returns false as soon as any line of three exists, and true when
-    /// there is none. Empty cells never count toward a match.
+    /// It returns false as soon as any line of three exists, and true when there is none. Empty
+    /// cells never count toward a match.
     /// </summary>
-    public bool CheckForMatches(Candy[,] grid)
+    public bool HasNoMatches(Candy[,] grid)
     {
         int rows = grid.GetLength(0);
         int cols = grid.GetLength(1);
