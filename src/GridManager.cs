@@ -131,8 +131,6 @@ public class GridManager : MonoBehaviour
     {
         foreach (var candy in candyGrid)
         {
-            int tempColumn = candy.column;
-            candy.column = tempColumn;
             candyGrid[candy.row, candy.column] = candy;
         }
     }
@@ -414,8 +412,8 @@ public class GridManager : MonoBehaviour
                 }
             }
         }
-        Debug.Log(((int)(countOfValidMove / 2)).ToString() + " :ValidMove");
-        return ((int)(countOfValidMove / 2));
+        Debug.Log((countOfValidMove / 2).ToString() + " :ValidMove");
+        return countOfValidMove / 2;
     }
 
     /// <summary>
