@@ -44,7 +44,8 @@ public class ButtonScriptMainGame : MonoBehaviour
     {
         PausePopup.SetActive(true);
     }
-    public void closePause()     {
+    public void closePause()
+    {
         PausePopup.SetActive(false);
     }
 
